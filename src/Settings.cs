@@ -137,6 +137,7 @@ namespace ExtraShelves
             EventHandler changed = delegate { if (LookChanged != null) LookChanged(); };
             Theme.SettingChanged += changed;
             ShelfLights.SettingChanged += changed;
+            StepInFront.SettingChanged += changed;
             DecorAmount.SettingChanged += changed;
             GlowStrength.SettingChanged += changed;
             Animate.SettingChanged += changed;
