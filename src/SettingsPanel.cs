@@ -1746,6 +1746,8 @@ namespace ExtraShelves
             // anything else 0.05.
             float step = fmt == "0" ? 1f : (fmt == "0.0" ? 0.1f : 0.05f);
             float pick = SliderRow(e, title, desc, e.Value, min, max, e.Value.ToString(fmt) + unit, dim, integer: false);
+            // An untouched slider keeps its value, also one off the snap steps (0.96 from 0.4 by 0.05).
+            if (Mathf.Approximately(pick, e.Value)) return;
             // Snapping counts from min: min 0.75 and pick 1.13 with step 0.05 give 0.75 +
             // round(7.6) × 0.05 = 1.15.
             pick = Mathf.Clamp(min + Mathf.Round((pick - min) / step) * step, min, max);

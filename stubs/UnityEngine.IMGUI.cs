@@ -322,17 +322,18 @@ namespace UnityEngine
         /// mouse or key events.</summary>
         public EventType GetTypeForControl(int controlID)
         {
-            var t = _clipped && _type == EventType.Ignore && GUIUtility.hotControl == controlID ? rawType : _type;
+            var t = _type;
             if (!GUI.enabled && (IsMouse(t) || isKey)) return EventType.Ignore;
             if (IsMouse(t) && GUIUtility.hotControl != 0 && GUIUtility.hotControl != controlID) return EventType.Ignore;
             return t;
         }
 
-        /// <summary>As in the engine, a mouse event whose pointer is outside the visible part of the
-        /// current clip (window, area, scroll view) reads as Ignore there; rawType keeps the real type.</summary>
+        /// <summary>A press outside the visible part of the current clip (window, area, scroll view)
+        /// reads as Ignore there, so hidden controls can't be pressed; drags and releases still come
+        /// through, as a press that began inside follows the pointer out. rawType keeps the real type.</summary>
         internal void ApplyClip(bool visible)
         {
-            if (!visible && IsMouse(_type)) { _type = EventType.Ignore; _clipped = true; }
+            if (!visible && _type == EventType.MouseDown) { _type = EventType.Ignore; _clipped = true; }
             else if (visible && _clipped && _type == EventType.Ignore) { _type = rawType; _clipped = false; }
         }
 
@@ -423,6 +424,8 @@ namespace UnityEngine
             try
             {
                 Engine.Send(b, "OnGUI");
+                try { GUI.RunWindows(); }
+                catch (Exception x) { Console.WriteLine("[Error  : Unity] OnGUI: " + x); }
                 if (e.type == EventType.Layout) GUILayoutUtility.EndLayoutPass();
             }
             finally { ResetPass(null); }
@@ -542,8 +545,15 @@ namespace UnityEngine
 
         public delegate void WindowFunction(int id);
 
-        private sealed class WindowState { public Rect Rect; public Vector2 OuterOffset; }
+        private sealed class WindowState
+        {
+            public int Id; public Rect Rect; public WindowFunction Func; public GUIContent Title; public GUIStyle Style;
+            public Matrix4x4 Matrix; public Color Color; public bool Enabled;
+        }
         private static readonly List<WindowState> Windows = new List<WindowState>();
+        /// <summary>Where DragWindow moved a window; its next GUI.Window call returns it.</summary>
+        private static readonly Dictionary<int, Rect> Moved = new Dictionary<int, Rect>();
+        private static WindowState _window;
         private static Vector2 _dragMouse, _dragStart;
 
         internal static void ResetPass()
@@ -640,24 +650,34 @@ namespace UnityEngine
         /// <summary>Gives keyboard focus to the named control drawn in this pass (none if unknown).</summary>
         public static void FocusControl(string name) { GUIUtility.FocusNamed(name); }
 
-        /// <summary>Draws the window's style, then runs func at once inside a clip at the window's
-        /// rect (local 0,0 is its top-left), as the layout root for GUILayout calls in it. Returns
-        /// the rect, moved if DragWindow dragged it.</summary>
+        /// <summary>Queues the window; as in the engine, its function runs after the OnGUI that
+        /// asked for it (RunWindows). Returns the rect, or where DragWindow moved it meanwhile.</summary>
         public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent title, GUIStyle style)
         {
-            var ev = GUIUtility.Require("GUI.Window");
-            style = style ?? skin.window;
-            if (ev.type == EventType.Repaint) style.Draw(clientRect, title, false, false, false, false);
-            var w = new WindowState { Rect = clientRect, OuterOffset = GUIUtility.Offset };
-            int depth = GUIUtility.ClipDepth;
-            Windows.Add(w);
-            GUIUtility.PushClip(clientRect, Vector2.zero);
-            GUILayoutUtility.BeginRoot(clientRect.width, clientRect.height, style);
-            func?.Invoke(id);
-            GUILayoutUtility.EndRoot("GUI.Window");
-            GUIUtility.PopClipTo(depth);
-            Windows.Remove(w);
-            return w.Rect;
+            GUIUtility.Require("GUI.Window");
+            if (Moved.TryGetValue(id, out var moved)) { clientRect = moved; Moved.Remove(id); }
+            Windows.Add(new WindowState { Id = id, Rect = clientRect, Func = func, Title = title, Style = style ?? skin.window, Matrix = matrix, Color = color, Enabled = enabled });
+            return clientRect;
+        }
+
+        /// <summary>Draws each queued window's style, then runs its function inside a clip at its
+        /// rect (local 0,0 is its top-left), as the layout root for GUILayout calls in it.</summary>
+        internal static void RunWindows()
+        {
+            foreach (var w in Windows.ToArray())
+            {
+                _window = w;
+                matrix = w.Matrix; color = w.Color; enabled = w.Enabled;
+                if (Event.current.type == EventType.Repaint) w.Style.Draw(w.Rect, w.Title, false, false, false, false);
+                int depth = GUIUtility.ClipDepth;
+                GUIUtility.PushClip(w.Rect, Vector2.zero);
+                GUILayoutUtility.BeginRoot(w.Rect.width, w.Rect.height, w.Style);
+                w.Func?.Invoke(w.Id);
+                GUILayoutUtility.EndRoot("GUI.Window");
+                GUIUtility.PopClipTo(depth);
+            }
+            Windows.Clear();
+            _window = null;
         }
 
         /// <summary>A press inside r (window coordinates) grabs the window; drags move it by the
@@ -665,10 +685,9 @@ namespace UnityEngine
         public static void DragWindow(Rect position)
         {
             var ev = GUIUtility.Require("GUI.DragWindow");
-            if (Windows.Count == 0) throw new ArgumentException("GUI.DragWindow can only be called inside a window function.");
-            var w = Windows[Windows.Count - 1];
+            var w = _window ?? throw new ArgumentException("GUI.DragWindow can only be called inside a window function.");
             int id = GUIUtility.GetControlID(FocusType.Passive);
-            Vector2 outside = (Vector2)matrix.inverse.MultiplyPoint(ev.ScreenPos) - w.OuterOffset;
+            Vector2 outside = matrix.inverse.MultiplyPoint(ev.ScreenPos);
             switch (ev.GetTypeForControl(id))
             {
                 case EventType.MouseDown:
@@ -683,8 +702,7 @@ namespace UnityEngine
                 case EventType.MouseDrag:
                     if (GUIUtility.hotControl == id)
                     {
-                        w.Rect.x = _dragStart.x + outside.x - _dragMouse.x;
-                        w.Rect.y = _dragStart.y + outside.y - _dragMouse.y;
+                        Moved[w.Id] = new Rect(_dragStart.x + outside.x - _dragMouse.x, _dragStart.y + outside.y - _dragMouse.y, w.Rect.width, w.Rect.height);
                         ev.Use();
                     }
                     break;
