@@ -256,29 +256,52 @@ namespace ExtraShelves
         private sealed class Decor
         {
             public Vector3[] Places;
-            public Vector3[] More = new Vector3[0];
+            public Vector3[] More;
             public Bit[] Bits;
         }
 
-        private static Bit B(PrimitiveType shape, float x, float y, float z, float sx, float sy, float sz, Glow glow, params Color[] colors)
+        private static Decor D(Vector3[] places, Vector3[] more, params Bit[] bits)
         {
-            return new Bit { Shape = shape, At = new Vector3(x, y, z), Size = new Vector3(sx, sy, sz), Colors = colors, Glow = glow };
+            return new Decor { Places = places, More = more ?? new Vector3[0], Bits = bits };
         }
 
-        private static Bit Ball(float y, float d, Glow glow, params Color[] colors)
+        private static Bit B(PrimitiveType shape, float y, float sx, float sy, params Color[] colors)
         {
-            return B(PrimitiveType.Sphere, 0f, y, 0f, d, d, d, glow, colors);
+            return new Bit { Shape = shape, At = new Vector3(0f, y, 0f), Size = new Vector3(sx, sy, sx), Colors = colors };
         }
 
-        /// <summary>Places on the top ledge, at the given z.</summary>
-        private static Vector3[] Top(params float[] z)
+        private static Bit Glowing(Glow glow, Bit b)
+        {
+            b.Glow = glow;
+            return b;
+        }
+
+        private static Bit Wide(float sz, Bit b)
+        {
+            b.Size.z = sz;
+            return b;
+        }
+
+        private static Bit Ball(float y, float d, params Color[] colors)
+        {
+            return B(PrimitiveType.Sphere, y, d, d, colors);
+        }
+
+        /// <summary>Places at height y (x in front of the header), at the given z.</summary>
+        private static Vector3[] At(float x, float y, params float[] z)
         {
             var list = new Vector3[z.Length];
             for (int i = 0; i < z.Length; i++)
             {
-                list[i] = new Vector3(-0.2f, Ledge, z[i]);
+                list[i] = new Vector3(x, y, z[i]);
             }
             return list;
+        }
+
+        /// <summary>Places on the top ledge.</summary>
+        private static Vector3[] Top(params float[] z)
+        {
+            return At(-0.2f, Ledge, z);
         }
 
         /// <summary>Places on the floor beside the shelf's two ends.</summary>
@@ -292,12 +315,15 @@ namespace ExtraShelves
             return list;
         }
 
-        private static Bit[] Row(float from, float to, float y, float step, float d, Glow glow, params Color[] colors)
+        /// <summary>A row of small bulbs or blooms along z.</summary>
+        private static Bit[] Row(float half, float y, float step, float d, Glow glow, params Color[] colors)
         {
             var bits = new List<Bit>();
-            for (float z = from; z <= to + 0.001f; z += step)
+            for (float z = -half; z <= half + 0.001f; z += step)
             {
-                bits.Add(B(PrimitiveType.Sphere, 0f, y, z, d, d, d, glow, colors[bits.Count % colors.Length]));
+                Bit b = Glowing(glow, Ball(y, d, colors[bits.Count % colors.Length]));
+                b.At.z = z;
+                bits.Add(b);
             }
             return bits.ToArray();
         }
@@ -312,156 +338,43 @@ namespace ExtraShelves
         private const PrimitiveType Cube = PrimitiveType.Cube;
         private const PrimitiveType Cyl = PrimitiveType.Cylinder;
         private static readonly Color Gold = new Color(1f, 0.86f, 0.48f);
-        private static readonly Color Dark = new Color(0.03f, 0.03f, 0.05f);
         private static readonly Color Snow = new Color(0.93f, 0.95f, 1f);
         private static readonly Color Wood = new Color(0.55f, 0.36f, 0.22f);
+        private static readonly Color Fir = new Color(0.08f, 0.40f, 0.16f);
+        private static readonly Color Cyan = new Color(0.25f, 0.95f, 1f);
+        private static readonly Color Pink = new Color(1f, 0.25f, 0.65f);
+        private static readonly Color[] Toys = { new Color(0.2f, 0.5f, 0.95f), new Color(0.9f, 0.2f, 0.2f), new Color(0.7f, 0.35f, 0.9f), new Color(1f, 0.55f, 0.15f) };
+        private static readonly Color[] Eggs = { new Color(0.98f, 0.70f, 0.78f), new Color(0.70f, 0.85f, 1f), new Color(1f, 0.92f, 0.5f), new Color(0.72f, 0.92f, 0.72f) };
 
-        /// <summary>The pieces as SettingsPanel.Figures draws them, by Piece.Key.</summary>
+        /// <summary>The pieces roughly as SettingsPanel.Figures draws them, by Piece.Key.</summary>
         private static readonly Dictionary<string, Decor> Decors = new Dictionary<string, Decor>
         {
-            ["classic.sign"] = new Decor
-            {
-                Places = new[] { new Vector3(0f, Ledge, 0f) },
-                Bits = With(With(Row(-1.5f, 1.5f, 0.67f, 0.21f, 0.05f, Glow.Twinkle, Gold), Row(-1.5f, 1.5f, 0.12f, 0.21f, 0.05f, Glow.Twinkle, Gold)),
-                    B(Cube, 0.02f, 0.395f, 0f, 0.04f, 0.63f, 3.1f, Glow.None, Dark),
-                    B(Cube, -0.02f, 0.4f, 0.625f, 0.02f, 0.26f, 1.15f, Glow.Steady, new Color(0.25f, 0.95f, 1f)),
-                    B(Cube, -0.02f, 0.4f, -0.575f, 0.02f, 0.26f, 0.85f, Glow.Steady, new Color(1f, 0.25f, 0.65f))),
-            },
-            ["classic.rings"] = new Decor
-            {
-                Places = new[] { new Vector3(0f, 3.6f, 2.5f), new Vector3(0f, 3.6f, -2.5f) },
-                Bits = new[] { B(Cyl, -0.03f, 0f, 0f, 0.34f, 0.02f, 0.34f, Glow.Steady, Gold), Ball(0f, 0.12f, Glow.Steady, new Color(0.25f, 0.95f, 1f), new Color(1f, 0.25f, 0.65f)) },
-            },
-            ["classic.figures"] = new Decor
-            {
-                Places = Top(3.02f, -2.2f, 2.62f, -1.86f),
-                More = Ends(2),
-                Bits = new[]
-                {
-                    B(Cyl, 0f, 0.12f, 0f, 0.12f, 0.24f, 0.12f, Glow.None, new Color(0.2f, 0.5f, 0.95f), new Color(0.9f, 0.2f, 0.2f), new Color(0.7f, 0.35f, 0.9f), new Color(1f, 0.55f, 0.15f)),
-                    Ball(0.33f, 0.18f, Glow.None, new Color(0.2f, 0.5f, 0.95f), new Color(0.9f, 0.2f, 0.2f), new Color(0.7f, 0.35f, 0.9f), new Color(1f, 0.55f, 0.15f)),
-                },
-            },
-            ["classic.lavalamp"] = new Decor
-            {
-                Places = Top(2.12f),
-                Bits = new[] { B(Cyl, 0f, 0.08f, 0f, 0.1f, 0.16f, 0.1f, Glow.None, new Color(0.85f, 0.12f, 0.12f)), Ball(0.26f, 0.2f, Glow.Steady, new Color(0.8f, 0.9f, 1f)) },
-            },
-            ["classic.plant"] = new Decor
-            {
-                Places = Top(-3.05f),
-                More = Ends(2),
-                Bits = new[] { B(Cyl, 0f, 0.065f, 0f, 0.1f, 0.13f, 0.1f, Glow.None, new Color(0.72f, 0.38f, 0.22f)), B(Cube, 0f, 0.275f, 0f, 0.06f, 0.29f, 0.06f, Glow.None, new Color(0.2f, 0.55f, 0.2f)) },
-            },
-            ["christmas.tree"] = new Decor
-            {
-                Places = Top(0f),
-                More = Ends(2),
-                Bits = new[]
-                {
-                    B(Cube, 0f, 0.21f, 0f, 0.46f, 0.22f, 0.46f, Glow.None, new Color(0.08f, 0.40f, 0.16f)),
-                    B(Cube, 0f, 0.38f, 0f, 0.35f, 0.22f, 0.35f, Glow.None, new Color(0.08f, 0.40f, 0.16f)),
-                    B(Cube, 0f, 0.55f, 0f, 0.24f, 0.22f, 0.24f, Glow.None, new Color(0.08f, 0.40f, 0.16f)),
-                    Ball(0.74f, 0.13f, Glow.Steady, new Color(1f, 0.8f, 0.25f)),
-                },
-            },
-            ["christmas.snowmen"] = new Decor
-            {
-                Places = Top(1.7f, -1.7f),
-                More = Ends(2),
-                Bits = new[] { Ball(0.13f, 0.28f, Glow.None, Color.white), Ball(0.34f, 0.2f, Glow.None, Color.white), Ball(0.5f, 0.15f, Glow.None, Color.white), B(Cube, 0f, 0.63f, 0f, 0.1f, 0.1f, 0.1f, Glow.None, Color.black) },
-            },
-            ["christmas.presents"] = new Decor
-            {
-                Places = Top(0.72f, -0.72f),
-                More = Ends(4),
-                Bits = new[] { B(Cube, 0f, 0.1f, 0f, 0.24f, 0.2f, 0.24f, Glow.None, new Color(0.8f, 0.1f, 0.1f), new Color(0.2f, 0.35f, 0.8f)) },
-            },
-            ["christmas.globes"] = new Decor
-            {
-                Places = Top(1.22f, -1.22f),
-                Bits = new[] { B(Cube, 0f, 0.03f, 0f, 0.16f, 0.06f, 0.16f, Glow.None, new Color(0.4f, 0.25f, 0.13f)), Ball(0.16f, 0.2f, Glow.None, new Color(0.75f, 0.88f, 1f, 0.75f)) },
-            },
-            ["christmas.lights"] = new Decor
-            {
-                Places = new[] { new Vector3(-0.44f, 3.01f, 2.15f), new Vector3(-0.44f, 3.01f, -2.15f), new Vector3(-0.44f, 3.01f, 0f) },
-                More = new[] { new Vector3(-0.46f, 0.35f, 1.07f), new Vector3(-0.46f, 0.35f, -1.07f) },
-                Bits = Row(-1.05f, 1.05f, 0f, 0.21f, 0.06f, Glow.Twinkle, new Color(1f, 0.25f, 0.2f), new Color(1f, 0.8f, 0.3f)),
-            },
-            ["halloween.pumpkins"] = new Decor
-            {
-                Places = Top(1.7f, -1.7f, 2.85f, -2.85f),
-                More = Ends(4),
-                Bits = new[] { Ball(0.15f, 0.3f, Glow.None, new Color(0.95f, 0.45f, 0.05f)), Ball(0.15f, 0.1f, Glow.Flicker, new Color(1f, 0.7f, 0.25f)) },
-            },
-            ["halloween.ghost"] = new Decor
-            {
-                Places = Top(0f),
-                Bits = new[] { B(Cube, 0f, 0.25f, 0f, 0.3f, 0.39f, 0.3f, Glow.None, Snow), Ball(0.5f, 0.26f, Glow.None, Snow) },
-            },
-            ["halloween.spiders"] = new Decor
-            {
-                Places = new[] { new Vector3(-0.44f, 2.6f, -3f), new Vector3(-0.44f, 2.6f, 3f), new Vector3(-0.44f, 2.6f, -1.8f), new Vector3(-0.44f, 2.6f, 1.8f), new Vector3(-0.44f, 2.6f, -0.6f), new Vector3(-0.44f, 2.6f, 0.6f) },
-                Bits = new[] { B(Cube, 0f, 0.22f, 0f, 0.005f, 0.44f, 0.005f, Glow.None, Snow), Ball(0f, 0.09f, Glow.None, Color.black) },
-            },
-            ["spring.flowers"] = new Decor
-            {
-                Places = Top(1.825f, -1.825f),
-                More = Ends(2),
-                Bits = With(Row(-1.25f, 1.25f, 0.3f, 0.27f, 0.09f, Glow.None, new Color(0.98f, 0.55f, 0.70f), new Color(1f, 0.85f, 0.25f), Color.white, new Color(0.72f, 0.58f, 0.95f)),
-                    B(Cube, 0f, 0.06f, 0f, 0.3f, 0.12f, 2.85f, Glow.None, Wood)),
-            },
-            ["spring.birdhouse"] = new Decor
-            {
-                Places = Top(0f),
-                Bits = new[] { B(Cube, 0f, 0.36f, 0f, 0.2f, 0.24f, 0.2f, Glow.None, new Color(0.55f, 0.75f, 0.95f)), B(Cube, 0f, 0.52f, 0f, 0.26f, 0.08f, 0.26f, Glow.None, new Color(0.92f, 0.42f, 0.38f)), B(Cyl, 0f, 0.12f, 0f, 0.03f, 0.24f, 0.03f, Glow.None, Wood) },
-            },
-            ["easter.bunny"] = new Decor
-            {
-                Places = Top(0f),
-                More = Ends(2),
-                Bits = new[] { Ball(0.16f, 0.28f, Glow.None, Snow), Ball(0.38f, 0.18f, Glow.None, Snow), B(Cube, 0f, 0.555f, 0.045f, 0.03f, 0.21f, 0.05f, Glow.None, Snow), B(Cube, 0f, 0.555f, -0.045f, 0.03f, 0.21f, 0.05f, Glow.None, Snow) },
-            },
-            ["easter.baskets"] = new Decor
-            {
-                Places = Top(1.7f, -1.7f),
-                Bits = With(Row(-0.12f, 0.12f, 0.11f, 0.08f, 0.1f, Glow.None, new Color(0.98f, 0.70f, 0.78f), new Color(0.70f, 0.85f, 1f), new Color(1f, 0.92f, 0.5f), new Color(0.72f, 0.92f, 0.72f)),
-                    B(Cube, 0f, 0.035f, 0f, 0.2f, 0.07f, 0.34f, Glow.None, new Color(0.62f, 0.45f, 0.22f))),
-            },
-            ["easter.eggs"] = new Decor
-            {
-                Places = Top(0.62f, -0.62f),
-                More = Ends(2),
-                Bits = new[] { B(PrimitiveType.Capsule, 0f, 0.14f, 0f, 0.2f, 0.24f, 0.2f, Glow.None, new Color(0.70f, 0.85f, 1f), new Color(1f, 0.92f, 0.5f)), B(Cyl, 0f, 0.135f, 0f, 0.21f, 0.03f, 0.21f, Glow.None, Color.white) },
-            },
-            ["easter.chicks"] = new Decor
-            {
-                Places = Top(1.15f, -1.15f),
-                More = Ends(2),
-                Bits = new[] { Ball(0.08f, 0.1f, Glow.None, new Color(1f, 0.88f, 0.25f)) },
-            },
-            ["newyear.banner"] = new Decor
-            {
-                Places = new[] { new Vector3(0f, 3.45f, 0f) },
-                Bits = new[] { B(Cube, -0.03f, 0f, 0f, 0.02f, 0.36f, 1.1f, Glow.Steady, new Color(1f, 0.78f, 0.25f, 0.85f)) },
-            },
-            ["newyear.discoballs"] = new Decor
-            {
-                Places = Top(1.75f, -1.75f),
-                More = Ends(2),
-                Bits = new[] { Ball(0.27f, 0.3f, Glow.None, new Color(0.85f, 0.87f, 0.92f)), B(Cyl, 0f, 0.06f, 0f, 0.04f, 0.12f, 0.04f, Glow.None, Dark) },
-            },
-            ["newyear.fireworks"] = new Decor
-            {
-                Places = new[] { new Vector3(-0.05f, 3.45f, 1.05f), new Vector3(-0.05f, 3.45f, -1.05f), new Vector3(-0.05f, 3.45f, 2.45f), new Vector3(-0.05f, 3.45f, -2.45f) },
-                Bits = new[] { Ball(0f, 0.3f, Glow.Pulse, new Color(1f, 0.3f, 0.75f, 0.7f)) },
-            },
-            ["newyear.champagne"] = new Decor
-            {
-                Places = Top(3f, -3f),
-                More = Ends(2),
-                Bits = new[] { B(Cyl, 0f, 0.13f, 0f, 0.08f, 0.26f, 0.08f, Glow.None, new Color(0.12f, 0.30f, 0.16f)), B(Cyl, 0f, 0.31f, 0f, 0.03f, 0.1f, 0.03f, Glow.None, Gold) },
-            },
+            ["classic.sign"] = D(At(0f, 3.17f, 0f), null, With(With(Row(1.5f, 0.59f, 0.21f, 0.05f, Glow.Twinkle, Gold), Row(1.5f, 0.04f, 0.21f, 0.05f, Glow.Twinkle, Gold)),
+                Wide(3.1f, B(Cube, 0.315f, 0.04f, 0.63f, new Color(0.03f, 0.03f, 0.05f))), Glowing(Glow.Steady, Wide(2f, B(Cube, 0.32f, 0.06f, 0.26f, Cyan))))),
+            ["classic.rings"] = D(At(0f, 3.6f, 2.5f, -2.5f), null, Glowing(Glow.Steady, B(Cyl, 0f, 0.34f, 0.02f, Gold)), Glowing(Glow.Steady, Ball(0f, 0.12f, Cyan, Pink))),
+            ["classic.figures"] = D(Top(3.02f, -2.2f, 2.62f, -1.86f), Ends(2), B(Cyl, 0.12f, 0.12f, 0.24f, Toys), Ball(0.33f, 0.18f, Toys)),
+            ["classic.lavalamp"] = D(Top(2.12f), null, B(Cyl, 0.08f, 0.1f, 0.16f, new Color(0.85f, 0.12f, 0.12f)), Glowing(Glow.Steady, Ball(0.26f, 0.2f, new Color(0.8f, 0.9f, 1f)))),
+            ["classic.plant"] = D(Top(-3.05f), Ends(2), B(Cyl, 0.065f, 0.1f, 0.13f, new Color(0.72f, 0.38f, 0.22f)), B(Cube, 0.275f, 0.06f, 0.29f, new Color(0.2f, 0.55f, 0.2f))),
+            ["christmas.tree"] = D(Top(0f), Ends(2), B(Cube, 0.21f, 0.46f, 0.22f, Fir), B(Cube, 0.38f, 0.35f, 0.22f, Fir), B(Cube, 0.55f, 0.24f, 0.22f, Fir),
+                Glowing(Glow.Steady, Ball(0.74f, 0.13f, new Color(1f, 0.8f, 0.25f)))),
+            ["christmas.snowmen"] = D(Top(1.7f, -1.7f), Ends(2), Ball(0.13f, 0.28f, Color.white), Ball(0.34f, 0.2f, Color.white), Ball(0.5f, 0.15f, Color.white), B(Cube, 0.63f, 0.1f, 0.1f, Color.black)),
+            ["christmas.presents"] = D(Top(0.72f, -0.72f), Ends(4), B(Cube, 0.1f, 0.24f, 0.2f, new Color(0.8f, 0.1f, 0.1f), new Color(0.2f, 0.35f, 0.8f))),
+            ["christmas.globes"] = D(Top(1.22f, -1.22f), null, B(Cube, 0.03f, 0.16f, 0.06f, new Color(0.4f, 0.25f, 0.13f)), Ball(0.16f, 0.2f, new Color(0.75f, 0.88f, 1f, 0.75f))),
+            ["christmas.lights"] = D(At(-0.44f, 3.01f, 2.15f, -2.15f, 0f), At(-0.46f, 0.35f, 1.07f, -1.07f), Row(1.05f, 0f, 0.21f, 0.06f, Glow.Twinkle, new Color(1f, 0.25f, 0.2f), new Color(1f, 0.8f, 0.3f))),
+            ["halloween.pumpkins"] = D(Top(1.7f, -1.7f, 2.85f, -2.85f), Ends(4), Ball(0.15f, 0.3f, new Color(0.95f, 0.45f, 0.05f)), Glowing(Glow.Flicker, Ball(0.15f, 0.1f, new Color(1f, 0.7f, 0.25f)))),
+            ["halloween.ghost"] = D(Top(0f), null, B(Cube, 0.25f, 0.3f, 0.39f, Snow), Ball(0.5f, 0.26f, Snow)),
+            ["halloween.spiders"] = D(At(-0.44f, 2.6f, -3f, 3f, -1.8f, 1.8f, -0.6f, 0.6f), null, B(Cube, 0.22f, 0.005f, 0.44f, Snow), Ball(0f, 0.09f, Color.black)),
+            ["spring.flowers"] = D(Top(1.825f, -1.825f), Ends(2), With(Row(1.25f, 0.3f, 0.27f, 0.09f, Glow.None, new Color(0.98f, 0.55f, 0.70f), new Color(1f, 0.85f, 0.25f), Color.white, new Color(0.72f, 0.58f, 0.95f)),
+                Wide(2.85f, B(Cube, 0.06f, 0.3f, 0.12f, Wood)))),
+            ["spring.birdhouse"] = D(Top(0f), null, B(Cube, 0.36f, 0.2f, 0.24f, new Color(0.55f, 0.75f, 0.95f)), B(Cube, 0.52f, 0.26f, 0.08f, new Color(0.92f, 0.42f, 0.38f)), B(Cyl, 0.12f, 0.03f, 0.24f, Wood)),
+            ["easter.bunny"] = D(Top(0f), Ends(2), Ball(0.16f, 0.28f, Snow), Ball(0.38f, 0.18f, Snow), B(Cube, 0.555f, 0.05f, 0.21f, Snow)),
+            ["easter.baskets"] = D(Top(1.7f, -1.7f), null, With(Row(0.12f, 0.11f, 0.08f, 0.1f, Glow.None, Eggs), B(Cube, 0.035f, 0.34f, 0.07f, new Color(0.62f, 0.45f, 0.22f)))),
+            ["easter.eggs"] = D(Top(0.62f, -0.62f), Ends(2), B(PrimitiveType.Capsule, 0.14f, 0.2f, 0.24f, Eggs[1], Eggs[2]), B(Cyl, 0.135f, 0.21f, 0.03f, Color.white)),
+            ["easter.chicks"] = D(Top(1.15f, -1.15f), Ends(2), Ball(0.08f, 0.1f, new Color(1f, 0.88f, 0.25f))),
+            ["newyear.banner"] = D(At(-0.03f, 3.45f, 0f), null, Glowing(Glow.Steady, Wide(1.1f, B(Cube, 0f, 0.02f, 0.36f, new Color(1f, 0.78f, 0.25f, 0.85f))))),
+            ["newyear.discoballs"] = D(Top(1.75f, -1.75f), Ends(2), Ball(0.27f, 0.3f, new Color(0.85f, 0.87f, 0.92f)), B(Cyl, 0.06f, 0.04f, 0.12f, Color.black)),
+            ["newyear.fireworks"] = D(At(-0.05f, 3.45f, 1.05f, -1.05f, 2.45f, -2.45f), null, Glowing(Glow.Pulse, Ball(0f, 0.3f, new Color(1f, 0.3f, 0.75f, 0.7f)))),
+            ["newyear.champagne"] = D(Top(3f, -3f), Ends(2), B(Cyl, 0.13f, 0.08f, 0.26f, new Color(0.12f, 0.30f, 0.16f)), B(Cyl, 0.31f, 0.03f, 0.1f, Gold)),
         };
     }
 }

@@ -13,11 +13,9 @@ using System.Reflection;
 namespace UnityEngine
 {
     [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
 
     public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-
-    public enum LightType { Spot, Directional, Point }
 
     public enum CursorLockMode { None, Locked, Confined }
 
@@ -113,7 +111,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T GetComponentInChildren<T>() where T : class { return GetComponentsInChildren<T>().FirstOrDefault(); }
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
@@ -133,8 +130,6 @@ namespace UnityEngine
         public GameObject gameObject => Owner;
         public Transform transform => Owner.transform;
         public T GetComponent<T>() where T : class { return Owner.GetComponent<T>(); }
-        public T[] GetComponentsInChildren<T>() where T : class { return Owner.GetComponentsInChildren<T>(); }
-        public T GetComponentInChildren<T>() where T : class { return Owner.GetComponentInChildren<T>(); }
     }
 
     public sealed class Transform : Component, IEnumerable
@@ -178,10 +173,6 @@ namespace UnityEngine
             set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 lossyScale => _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -224,8 +215,6 @@ namespace UnityEngine
             Engine.Step(c);
             return c;
         }
-
-        public void StopAllCoroutines() { Engine.Routines.RemoveAll(c => c.Owner == this); }
     }
 
     public sealed class Coroutine { internal IEnumerator Routine; internal MonoBehaviour Owner; internal float WaitUntil; }
@@ -387,12 +376,6 @@ namespace UnityEngine
         public static bool visible { get; set; }
     }
 
-    public static class Debug
-    {
-        public static void Log(object message) { Console.WriteLine("[Info   : Unity] " + message); }
-        public static void LogWarning(object message) { Console.WriteLine("[Warning: Unity] " + message); }
-    }
-
     /// <summary>Legacy input, fed by Engine.Frame.</summary>
     public static class Input
     {
@@ -498,19 +481,6 @@ namespace UnityEngine
         public static Quaternion Euler(Vector3 e) { return Euler(e.x, e.y, e.z); }
         public static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
 
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                Vector3 f = this * Vector3.forward, u = this * Vector3.up;
-                float ex = (float)Math.Asin(Mathf.Clamp(-f.y, -1f, 1f)) * Mathf.Rad2Deg;
-                float ey = (float)Math.Atan2(f.x, f.z) * Mathf.Rad2Deg;
-                Vector3 u0 = Inverse(Euler(ex, ey, 0f)) * u;
-                float ez = (float)Math.Atan2(-u0.x, u0.y) * Mathf.Rad2Deg;
-                return new Vector3(Mathf.Repeat(ex, 360f), Mathf.Repeat(ey, 360f), Mathf.Repeat(ez, 360f));
-            }
-        }
-
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
             return new Quaternion(
@@ -550,14 +520,11 @@ namespace UnityEngine
     {
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        public float xMin => x;
-        public float yMin => y;
         public float xMax => x + width;
         public float yMax => y + height;
         public Vector2 position => new Vector2(x, y);
         public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
         public bool Contains(Vector2 p) { return p.x >= x && p.x < xMax && p.y >= y && p.y < yMax; }
-        public bool Overlaps(Rect o) { return o.xMax > x && o.x < xMax && o.yMax > y && o.y < yMax; }
         public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0:0}, {1:0}, {2:0}x{3:0})", x, y, width, height); }
     }
 
@@ -607,7 +574,6 @@ namespace UnityEngine
         public static float Round(float f) { return (float)Math.Round(f, MidpointRounding.ToEven); }
         public static int RoundToInt(float f) { return (int)Math.Round(f, MidpointRounding.ToEven); }
         public static int FloorToInt(float f) { return (int)Math.Floor(f); }
-        public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
         public static float Repeat(float t, float length) { return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length); }
         public static bool Approximately(float a, float b) { return Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), 1.1e-44f * 8f); }
     }
@@ -615,7 +581,6 @@ namespace UnityEngine
     public static class Random
     {
         private static System.Random _rng = new System.Random();
-        public static void InitState(int seed) { _rng = new System.Random(seed); }
         public static float value => (float)_rng.NextDouble();
         public static float Range(float min, float max) { return min + (max - min) * value; }
         /// <summary>max is excluded.</summary>
@@ -664,12 +629,10 @@ namespace UnityEngine
         private readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
         private readonly HashSet<string> _keywords = new HashSet<string>();
         public Material(Shader shader) { name = shader?.name ?? "Default"; color = Color.white; }
-        public Material(Material source) { name = source.name; foreach (var kv in source._colors) _colors[kv.Key] = kv.Value; _keywords.UnionWith(source._keywords); }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void SetColor(string property, Color value) { _colors[property] = value; }
         public Color GetColor(string property) { return _colors.TryGetValue(property, out var c) ? c : Color.black; }
         public void EnableKeyword(string keyword) { _keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { _keywords.Remove(keyword); }
         public bool IsKeywordEnabled(string keyword) { return _keywords.Contains(keyword); }
     }
 
@@ -678,7 +641,6 @@ namespace UnityEngine
         private Material _material;
         public bool enabled = true;
         public Material material { get => _material ?? (_material = new Material(Shader.Find("Standard"))); set => _material = value; }
-        public Bounds bounds => Bounds.Around(transform, Vector3.zero, Vector3.one);
         public override string ToString()
         {
             var m = material;
@@ -691,7 +653,6 @@ namespace UnityEngine
 
     public sealed class Light : Behaviour
     {
-        public LightType type = LightType.Point;
         public Color color = Color.white;
         public float intensity = 1f;
         public float range = 10f;
