@@ -18,6 +18,8 @@ namespace ExtraShelves.Tests
 
         protected World()
         {
+            // Tests run on a fixed day: 15 Dec 2026, Christmas by date, Spring and Easter locked.
+            Themes.Clock = () => new DateTime(2026, 12, 15, 12, 0, 0);
             Console.SetOut(Log);
             Paths.BepInExRootPath = Root;
             Host.Start();
@@ -26,6 +28,7 @@ namespace ExtraShelves.Tests
         public void Dispose()
         {
             Engine.Reset();
+            Themes.Clock = () => DateTime.Now;
             Console.SetOut(_console);
             Directory.Delete(Root, true);
         }
@@ -49,5 +52,9 @@ namespace ExtraShelves.Tests
         }
 
         protected static int Items(string name) => UnityEngine.Object.FindObjectsOfType<ItemAttributes>().Count(i => i.item.itemName == name);
+
+        /// <summary>The active objects of that name on the extra shelves' current looks.</summary>
+        protected static int OnShelves(string name) => UnityEngine.Object.FindObjectsOfType<Transform>()
+            .Count(t => t.name == name && t.parent != null && t.parent.name == "Look");
     }
 }
