@@ -87,7 +87,11 @@ namespace ExtraShelves
                 int pick = Random.Range(0, shop.potentialItems.Count);
                 shop.SpawnItem(shop.potentialItems[pick], volume);
                 shop.potentialItems.RemoveAt(pick);
-                placed++;
+                // Ten items a frame, so a full shop does not come in one burst.
+                if (++placed % 10 == 0)
+                {
+                    yield return null;
+                }
             }
 
             Last = "Shuffled: " + removed + " items taken off, " + placed + " new ones put out, " + stay.Count + " kept where they are.";

@@ -40,6 +40,24 @@ namespace ExtraShelves.Tests
         }
 
         [Fact]
+        public void ThemeChipsAndDecorationSwitches()
+        {
+            Do("key F3", "frames 2");
+            Assert.Contains("Theme: Christmas (Auto: by today's date)", Screen);
+            Click("Spring");
+            Assert.Contains("Spring is locked until 1 Feb 2027 (opens at 00:00).", Screen);
+            Assert.Equal(ShelfTheme.Auto, O.Theme.Value);
+            Click("Halloween");
+            Assert.Equal(ShelfTheme.Halloween, O.Theme.Value);
+
+            Click("Decorations");
+            Assert.Contains("A dark sign with two neon bars between two rows of warm bulbs, above the middle.", Screen);
+            Assert.DoesNotContain("(Classic theme.)", Screen);
+            Click("Neon sign");
+            Assert.False(O.PieceEntry(Themes.Catalog[0]).Value);
+        }
+
+        [Fact]
         public void PageIsRememberedAfterRestart()
         {
             Do("key F3", "frames 2");
