@@ -121,6 +121,7 @@ namespace ExtraShelves.Tests
             O.Theme.Value = ShelfTheme.Halloween;
             Do("key F3", "frames 2");
             Click("This panel");
+            Assert.Equal(0.96f, O.PanelOpacity.Value);   // shown, not moved onto the slider's steps
             Click("Reset all settings");
             Assert.Equal(ShelfTheme.Halloween, O.Theme.Value);
             Click("Click again to confirm");

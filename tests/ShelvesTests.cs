@@ -72,11 +72,13 @@ namespace ExtraShelves.Tests
             Do("frames 1");
             Assert.Equal(0, OnShelves("Pumpkins"));
             Assert.Equal(1, OnShelves("Ghost"));
-            O.DecorAmount.Value = 0;
             O.StepInFront.Value = false;
+            Do("frames 1");
+            Assert.Equal(0, OnShelves("Step"));
+            O.DecorAmount.Value = 0;
             O.ShelfLights.Value = false;
             Do("frames 1");
-            Assert.Equal(0, OnShelves("Ghost") + OnShelves("Step") + OnShelves("Shelf Lamp"));
+            Assert.Equal(0, OnShelves("Ghost") + OnShelves("Shelf Lamp"));
             Assert.Empty(Object.FindObjectsOfType<Light>());
         }
 
