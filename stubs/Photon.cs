@@ -45,6 +45,5 @@ namespace Photon.Pun
         /// <summary>Null while not in a room (single player).</summary>
         public static Room CurrentRoom { get; set; }
         public static bool IsMasterClient { get; set; } = true;
-        public static bool InRoom => CurrentRoom != null;
     }
 }

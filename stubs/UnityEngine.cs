@@ -662,7 +662,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
         public virtual Bounds bounds => Bounds.Around(transform, Vector3.zero, Vector3.one);
     }
 
