@@ -450,7 +450,10 @@ namespace UnityEngine
 
         public static void DrawTexture(Rect position, Texture image) { }
 
-        /// <summary>A click focuses it; takes typed characters and Backspace.</summary>
+        // The field whose text is all selected: FocusControl selects it all, a click puts the cursor at the end.
+        private static int _allSelected;
+
+        /// <summary>A click focuses it; takes typed characters and Backspace, which replace a selected text.</summary>
         public static string TextField(Rect position, string text, int maxLength, GUIStyle style)
         {
             var ev = Event.current;
@@ -458,18 +461,23 @@ namespace UnityEngine
             switch (ev.GetTypeForControl(id))
             {
                 case EventType.MouseDown:
-                    if (Hit(position, ev)) { GUIUtility.keyboardControl = id; ev.Use(); }
+                    if (Hit(position, ev)) { GUIUtility.keyboardControl = id; _allSelected = 0; ev.Use(); }
                     break;
                 case EventType.KeyDown:
                     if (GUIUtility.keyboardControl != id) break;
+                    bool all = _allSelected == id;
                     if (ev.keyCode == KeyCode.Backspace || ev.character == '\b')
                     {
-                        if (text.Length > 0) text = text.Substring(0, text.Length - 1);
+                        if (all) text = "";
+                        else if (text.Length > 0) text = text.Substring(0, text.Length - 1);
+                        _allSelected = 0;
                         ev.Use();
                     }
                     else if (ev.character != 0 && !char.IsControl(ev.character))
                     {
+                        if (all) text = "";
                         if (text.Length < maxLength) text += ev.character;
+                        _allSelected = 0;
                         ev.Use();
                     }
                     break;
@@ -490,7 +498,7 @@ namespace UnityEngine
 
         public static void FocusControl(string name)
         {
-            GUIUtility.keyboardControl = GUIUtility.Names.TryGetValue(name, out int id) ? id : 0;
+            GUIUtility.keyboardControl = _allSelected = GUIUtility.Names.TryGetValue(name, out int id) ? id : 0;
         }
 
         /// <summary>Queued: its function runs after OnGUI (RunWindows).</summary>

@@ -76,15 +76,19 @@ namespace ExtraShelves.Tests
             Click("Mod enabled");
             Assert.False(O.Enabled.Value);
 
-            // The value box of "Extra shelves": a typed number is clamped, text keeps the value, Escape cancels.
+            // The value box of "Extra shelves": a typed number takes the old one's place and is clamped,
+            // text keeps the value, Escape cancels.
             Click("1");
-            Do("key Backspace", "type 5", "key Return");
+            Do("type 0", "key Return", "frames 1");
+            Assert.Equal(0, O.ExtraShelves.Value);
+            Click("0");
+            Do("type 5", "key Return");
             Assert.Equal(2, O.ExtraShelves.Value);
             Click("2");
-            Do("key Backspace", "type x", "key Return", "frames 1");
+            Do("type x", "key Return", "frames 1");
             Assert.Equal(2, O.ExtraShelves.Value);
             Click("2");
-            Do("key Backspace", "type 0", "key Escape", "frames 1");
+            Do("type 0", "key Escape", "frames 1");
             Assert.Equal(2, O.ExtraShelves.Value);
 
             Do("frames 60");
