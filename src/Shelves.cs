@@ -66,7 +66,7 @@ namespace ExtraShelves
                 string spot = Placer.Find();
                 if (spot == null)
                 {
-                    if (Count >= asked)
+                    if (offered > spots + Count * ShelfModel.VolumeCount)
                     {
                         AutoNote = offered + " items for " + (spots + Count * ShelfModel.VolumeCount) + " spots, but the shop has no room for another shelf";
                     }

@@ -34,8 +34,10 @@ namespace ExtraShelves.Tests
             O.ExtraShelves.Value = 2;
             Do("shop 1");
             Assert.Equal(2, Shelves.Count);
+            Assert.Null(Shelves.AutoNote);
             Do("shop 2");
             Assert.Equal(1, Shelves.Count);
+            Assert.Contains("no room for another shelf", Shelves.AutoNote);
 
             O.ExtraShelves.Value = 1;
             foreach (ItemKind k in O.Kinds) k.InShop.Value = 20;
