@@ -465,21 +465,18 @@ namespace UnityEngine
                     break;
                 case EventType.KeyDown:
                     if (GUIUtility.keyboardControl != id) break;
-                    bool all = _allSelected == id;
                     if (ev.keyCode == KeyCode.Backspace || ev.character == '\b')
                     {
-                        if (all) text = "";
-                        else if (text.Length > 0) text = text.Substring(0, text.Length - 1);
-                        _allSelected = 0;
+                        if (text.Length > 0) text = _allSelected == id ? "" : text.Substring(0, text.Length - 1);
                         ev.Use();
                     }
                     else if (ev.character != 0 && !char.IsControl(ev.character))
                     {
-                        if (all) text = "";
+                        if (_allSelected == id) text = "";
                         if (text.Length < maxLength) text += ev.character;
-                        _allSelected = 0;
                         ev.Use();
                     }
+                    if (ev.type == EventType.Used) _allSelected = 0;
                     break;
                 case EventType.Repaint:
                     style.Draw(position, new GUIContent(text), Hover(position, id, ev), false, false, GUIUtility.keyboardControl == id);
