@@ -76,6 +76,15 @@ namespace ExtraShelves
                 case KeyCode.BackQuote:
                     name = "Backquote";
                     break;
+                case KeyCode.Numlock:
+                    name = "NumLock";
+                    break;
+                case KeyCode.Print:
+                    name = "PrintScreen";
+                    break;
+                case KeyCode.Menu:
+                    name = "ContextMenu";
+                    break;
                 default:
                     // The two APIs name these keys differently: "Alpha7".Substring(5) gives "7",
                     // so Alpha7 becomes Digit7, and Keypad5 becomes Numpad5.

@@ -11,7 +11,7 @@ namespace UnityEngine.InputSystem
         Minus, Equals, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
         LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, Escape, LeftArrow, RightArrow, UpArrow, DownArrow,
-        Backspace, PageDown, PageUp, Home, End, Insert, Delete, CapsLock, NumLock, ScrollLock, Pause,
+        Backspace, PageDown, PageUp, Home, End, Insert, Delete, CapsLock, NumLock, ScrollLock, Pause, PrintScreen, ContextMenu,
         NumpadEnter, NumpadDivide, NumpadMultiply, NumpadPlus, NumpadMinus, NumpadPeriod, NumpadEquals,
         Numpad0, Numpad1, Numpad2, Numpad3, Numpad4, Numpad5, Numpad6, Numpad7, Numpad8, Numpad9,
         F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12
@@ -32,7 +32,7 @@ namespace UnityEngine.InputSystem
             { KeyCode.RightControl, Key.RightCtrl }, { KeyCode.BackQuote, Key.Backquote }, { KeyCode.Alpha0, Key.Digit0 },
             { KeyCode.Numlock, Key.NumLock }, { KeyCode.KeypadPeriod, Key.NumpadPeriod }, { KeyCode.KeypadDivide, Key.NumpadDivide },
             { KeyCode.KeypadMultiply, Key.NumpadMultiply }, { KeyCode.KeypadMinus, Key.NumpadMinus }, { KeyCode.KeypadPlus, Key.NumpadPlus },
-            { KeyCode.KeypadEquals, Key.NumpadEquals },
+            { KeyCode.KeypadEquals, Key.NumpadEquals }, { KeyCode.Print, Key.PrintScreen }, { KeyCode.Menu, Key.ContextMenu },
         };
 
         public static Keyboard current { get; } = new Keyboard();

@@ -143,14 +143,14 @@ namespace ExtraShelves.Tests
             Do("key F3", "frames 1");
             Assert.True(Open);
             Click("F3");
-            Do("key F5", "frames 1");
-            Assert.Contains("Panel key: F5", Screen);
+            Do("key Numlock", "frames 1");
+            Assert.Contains("Panel key: Numlock", Screen);
             Do("key F3", "frames 1");
             Assert.True(Open);
-            Click("F5");
+            Click("Numlock");
             Do("key Escape", "frames 1");
-            Assert.Equal(KeyCode.F5, O.PanelKey.Value);
-            Do("key F5", "frames 1");
+            Assert.Equal(KeyCode.Numlock, O.PanelKey.Value);
+            Do("key Numlock", "frames 1");
             Assert.False(Open);
         }
 
