@@ -1545,9 +1545,10 @@ namespace ExtraShelves
             // and turn its type into Used.
             bool enter = ev.type == EventType.KeyDown && (ev.keyCode == KeyCode.Return || ev.keyCode == KeyCode.KeypadEnter);
             bool escape = ev.type == EventType.KeyDown && ev.keyCode == KeyCode.Escape;
-            // A press anywhere outside the field ends the edit. The event is not used, so the
-            // click still reaches what was clicked.
-            bool outside = ev.type == EventType.MouseDown && !r.Contains(ev.mousePosition);
+            // A press anywhere outside the field ends the edit, also one that a control drawn
+            // before it has used. The event is not used here, so the click still reaches what was
+            // clicked.
+            bool outside = ev.rawType == EventType.MouseDown && !r.Contains(ev.mousePosition);
 
             GUI.SetNextControlName(NumControl);
             // At most 8 characters.

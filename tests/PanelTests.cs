@@ -90,9 +90,15 @@ namespace ExtraShelves.Tests
             Click("2");
             Do("type 0", "key Escape", "frames 1");
             Assert.Equal(2, O.ExtraShelves.Value);
+            // A click on the page list, which uses the press before the field sees it, takes the number too.
+            Click("2");
+            Do("type 0", "frames 1");
+            Click("Items in shop");
+            Assert.Equal(0, O.ExtraShelves.Value);
+            Click("Shop & shelves");
 
             Do("frames 60");
-            Assert.Contains("Extra Shelves = 2", Cfg);
+            Assert.Contains("Extra Shelves = 0", Cfg);
             Assert.Contains("Enabled = false", Cfg);
             Click("Reset");
             Assert.Equal(1, O.ExtraShelves.Value);
