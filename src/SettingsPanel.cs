@@ -14,8 +14,8 @@ namespace ExtraShelves
     /// reset buttons, with a preview of the shelf. The same settings are also in the game's Mods menu.</summary>
     internal sealed class SettingsPanel : MonoBehaviour
     {
-        private System.Collections.Generic.List<CardRec> _collect;
-        private System.Collections.Generic.List<Action> _tail;
+        private List<CardRec> _collect;
+        private List<Action> _tail;
 
         /// <summary>
         /// While a page's Draw runs, _collect is set, so cards are only recorded and FlushCards can
@@ -97,7 +97,7 @@ namespace ExtraShelves
         /// </summary>
         internal void ResetCards() { _orders.Clear(); _folded.Clear(); SaveOrders(); SaveFolded(); }
 
-        private void FlushCards(System.Collections.Generic.List<CardRec> list, string tab)
+        private void FlushCards(List<CardRec> list, string tab)
         {
             // _cardTab is set even for an empty list, so Card calls made outside a collection know
             // their page.
@@ -108,7 +108,7 @@ namespace ExtraShelves
             _orders.TryGetValue(tab, out ord);
             if (ord != null && ord.Count > 0)
             {
-                var pairs = new System.Collections.Generic.List<KeyValuePair<int, CardRec>>();
+                var pairs = new List<KeyValuePair<int, CardRec>>();
                 for (int i = 0; i < list.Count; i++)
                 {
                     int p = ord.IndexOf(list[i].Title);
@@ -119,7 +119,7 @@ namespace ExtraShelves
                     pairs.Add(new KeyValuePair<int, CardRec>(p < 0 ? 100000 + i : p, list[i]));
                 }
                 pairs.Sort((a, b) => a.Key.CompareTo(b.Key));
-                list = new System.Collections.Generic.List<CardRec>();
+                list = new List<CardRec>();
                 foreach (var kv in pairs) list.Add(kv.Value);
             }
             var rects = _cardRects; var offTarget = _cardOff;
@@ -170,7 +170,7 @@ namespace ExtraShelves
                         // place instead of jumping.
                         offTarget[otherKey] = other.y + old - q;
                         var mv = list[dragIdx]; list.RemoveAt(dragIdx); list.Insert(target, mv);
-                        var names = new System.Collections.Generic.List<string>();
+                        var names = new List<string>();
                         foreach (var c in list) names.Add(c.Title);
                         _orders[tab] = names; SaveOrders();
                         _swapAt = Time.unscaledTime; _swapFrame = Time.frameCount;
@@ -520,8 +520,8 @@ namespace ExtraShelves
             _scroll = GUILayout.BeginScrollView(_scroll);
             _rowWidth = contentW - 34f;
             var page = pages.Find(p => p.Id == _tab);
-            _collect = new System.Collections.Generic.List<CardRec>();
-            _tail = new System.Collections.Generic.List<Action>();
+            _collect = new List<CardRec>();
+            _tail = new List<Action>();
             // A failing page still lets the layout groups below close; the error message takes the
             // page's place.
             try { page.Draw(); }
@@ -1296,8 +1296,8 @@ namespace ExtraShelves
             return s;
         }
 
-        private static readonly System.Collections.Generic.Dictionary<int, GUIStyle> RoundStyles =
-            new System.Collections.Generic.Dictionary<int, GUIStyle>();
+        private static readonly Dictionary<int, GUIStyle> RoundStyles =
+            new Dictionary<int, GUIStyle>();
 
         private static void RFill(Rect rect, Color c, int radius)
         {
@@ -1458,14 +1458,14 @@ namespace ExtraShelves
             return _field;
         }
 
-        private readonly System.Collections.Generic.Dictionary<string, Rect> _cardRects =
-            new System.Collections.Generic.Dictionary<string, Rect>();
-        private readonly System.Collections.Generic.Dictionary<string, float> _cardOff =
-            new System.Collections.Generic.Dictionary<string, float>();
-        private readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>> _orders =
-            new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>>();
-        private readonly System.Collections.Generic.HashSet<string> _folded =
-            new System.Collections.Generic.HashSet<string>();
+        private readonly Dictionary<string, Rect> _cardRects =
+            new Dictionary<string, Rect>();
+        private readonly Dictionary<string, float> _cardOff =
+            new Dictionary<string, float>();
+        private readonly Dictionary<string, List<string>> _orders =
+            new Dictionary<string, List<string>>();
+        private readonly HashSet<string> _folded =
+            new HashSet<string>();
         private float _swapAt = -9f;
         private int _swapFrame = -9;
         private const float NavWidth = 200f;
@@ -1505,8 +1505,8 @@ namespace ExtraShelves
         private Texture2D _tWin, _tCard;
         private float _styleKey = -1f;
         private float _rowWidth = 500f;
-        private readonly System.Collections.Generic.Dictionary<string, float> _heightCache =
-            new System.Collections.Generic.Dictionary<string, float>();
+        private readonly Dictionary<string, float> _heightCache =
+            new Dictionary<string, float>();
 
         // ---- editable number fields ----
         private string _editKey;
