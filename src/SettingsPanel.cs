@@ -730,7 +730,7 @@ namespace ExtraShelves
             Card("Now", () =>
             {
                 DrawPreview(theme);
-                string note = (int)P.Theme.Value == 0
+                string note = P.Theme.Value == ShelfTheme.Auto
                     ? " (Auto: by today's date)" : P.Theme.Value != theme ? " (" + Themes.Title(P.Theme.Value) + " is still locked)" : "";
                 Hint("Theme: " + Themes.Title(theme) + note);
                 if (InShop())
@@ -828,7 +828,7 @@ namespace ExtraShelves
                 bool made = Chip(cr, Themes.Title(theme), on, lock_ != null);
                 // A locked chip never changes the setting; a click shows when it opens.
                 if (lock_ != null) { Padlock(new Rect(cr.xMax - 19f, cr.center.y - 7f, 11f, 13f)); Tip(cr, lock_); if (made) Toast(lock_); }
-                else { Tip(cr, (int)theme == 0 ? "Today: " + Themes.Title(Themes.ByDate(DateTime.Now)) + "." : null); if (made) Set(P.Theme, (object)theme); }
+                else { Tip(cr, theme == ShelfTheme.Auto ? "Today: " + Themes.Title(Themes.ByDate(DateTime.Now)) + "." : null); if (made) Set(P.Theme, theme); }
                 cx += widths[i] + 6f;
             }
             GUILayout.Space(3f);

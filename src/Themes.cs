@@ -6,7 +6,7 @@ using UnityEngine;
 namespace ExtraShelves
 {
     /// <summary>
-    /// Auto must stay 0: the panel checks (int)theme == 0, and the value is saved in the config.
+    /// The order must stay: PaletteOf and the panel's style key use the number of a theme.
     /// </summary>
     internal enum ShelfTheme
     {
