@@ -122,7 +122,6 @@ namespace ExtraShelves
                 list = new List<CardRec>();
                 foreach (var kv in pairs) list.Add(kv.Value);
             }
-            var rects = _cardRects; var offTarget = _cardOff;
             // Swaps are decided only in the Layout event, so the Repaint that follows rebuilds the
             // same order from _orders and lays out the same controls. A swap during Repaint would
             // give IMGUI a different control list than the one the Layout pass measured. The 0.10
@@ -133,7 +132,7 @@ namespace ExtraShelves
             {
                 int dragIdx = list.FindIndex(c => Key(tab, c.Title) == _pressKey);
                 Rect dragRect;
-                if (dragIdx >= 0 && rects.TryGetValue(_pressKey, out dragRect))
+                if (dragIdx >= 0 && _cardRects.TryGetValue(_pressKey, out dragRect))
                 {
                     // This is the middle of the dragged card where it is drawn, because the
                     // pointer minus the grab offset gives its top. A swap happens when that middle
@@ -141,12 +140,12 @@ namespace ExtraShelves
                     float center = _dragY - _grabDY + dragRect.height * 0.5f;
                     int target = -1;
                     Rect nr;
-                    if (dragIdx + 1 < list.Count && rects.TryGetValue(Key(tab, list[dragIdx + 1].Title), out nr)
+                    if (dragIdx + 1 < list.Count && _cardRects.TryGetValue(Key(tab, list[dragIdx + 1].Title), out nr)
                         && center > nr.y + nr.height * 0.5f) { target = dragIdx + 1; }
                     else
                     {
                         Rect pr;
-                        if (dragIdx > 0 && rects.TryGetValue(Key(tab, list[dragIdx - 1].Title), out pr)
+                        if (dragIdx > 0 && _cardRects.TryGetValue(Key(tab, list[dragIdx - 1].Title), out pr)
                             && center < pr.y + pr.height * 0.5f) target = dragIdx - 1;
                     }
                     if (target >= 0)
@@ -154,7 +153,7 @@ namespace ExtraShelves
                         string otherKey = Key(tab, list[target].Title);
                         // The indexer cannot throw here: the same key passed TryGetValue just
                         // above.
-                        Rect other = rects[otherKey];
+                        Rect other = _cardRects[otherKey];
                         // The neighbour takes the dragged card's old slot. Example, moving down:
                         // the dragged card is at y 100 with height 80 and the next card is at y
                         // 190, so the gap is 10, q = 100, and the stored offset is 190 - 100 = 90.
@@ -165,10 +164,10 @@ namespace ExtraShelves
                             ? other.y - dragRect.yMax : dragRect.y - other.yMax;
                         float q = target > dragIdx ? dragRect.y : other.y + dragRect.height + gap;
                         float old;
-                        offTarget.TryGetValue(otherKey, out old);
+                        _cardOff.TryGetValue(otherKey, out old);
                         // The old offset is added so a card that was still sliding keeps its drawn
                         // place instead of jumping.
-                        offTarget[otherKey] = other.y + old - q;
+                        _cardOff[otherKey] = other.y + old - q;
                         var mv = list[dragIdx]; list.RemoveAt(dragIdx); list.Insert(target, mv);
                         var names = new List<string>();
                         foreach (var c in list) names.Add(c.Title);
@@ -822,12 +821,12 @@ namespace ExtraShelves
             for (int i = 0; i < ThemeOrder.Length; i++)
             {
                 var theme = ThemeOrder[i];
-                var lock_ = Themes.LockText(theme);
+                var lockText = Themes.LockText(theme);
                 var cr = new Rect(cx, cy, widths[i], 28f);
                 bool on = P.Theme.Value == theme;
-                bool made = Chip(cr, Themes.Title(theme), on, lock_ != null);
+                bool made = Chip(cr, Themes.Title(theme), on, lockText != null);
                 // A locked chip never changes the setting; a click shows when it opens.
-                if (lock_ != null) { Padlock(new Rect(cr.xMax - 19f, cr.center.y - 7f, 11f, 13f)); Tip(cr, lock_); if (made) Toast(lock_); }
+                if (lockText != null) { Padlock(new Rect(cr.xMax - 19f, cr.center.y - 7f, 11f, 13f)); Tip(cr, lockText); if (made) Toast(lockText); }
                 else { Tip(cr, theme == ShelfTheme.Auto ? "Today: " + Themes.Title(Themes.ByDate(DateTime.Now)) + "." : null); if (made) Set(P.Theme, theme); }
                 cx += widths[i] + 6f;
             }
@@ -1269,18 +1268,18 @@ namespace ExtraShelves
             // inner square [r, n-r], with a one-pixel soft edge.
             int n = 2 * r + 2;
             var t = new Texture2D(n, n, TextureFormat.RGBA32, false) { hideFlags = HideFlags.HideAndDontSave, wrapMode = TextureWrapMode.Clamp, filterMode = FilterMode.Bilinear };
-            var px = new Color[n * n];
+            var pixels = new Color[n * n];
             for (int y = 0; y < n; y++)
                 for (int x = 0; x < n; x++)
                 {
-                    float px_ = x + 0.5f, py_ = y + 0.5f;
-                    float cx = Mathf.Clamp(px_, r, n - r), cy = Mathf.Clamp(py_, r, n - r);
-                    float d = Mathf.Sqrt((px_ - cx) * (px_ - cx) + (py_ - cy) * (py_ - cy));
+                    float px = x + 0.5f, py = y + 0.5f;
+                    float cx = Mathf.Clamp(px, r, n - r), cy = Mathf.Clamp(py, r, n - r);
+                    float d = Mathf.Sqrt((px - cx) * (px - cx) + (py - cy) * (py - cy));
                     // Example with r = 2: n = 6, and pixel (0,0) has its centre at (0.5, 0.5),
                     // 2.12 from (2,2), giving alpha 2 - 2.12 + 0.5 ≈ 0.38.
-                    px[y * n + x] = new Color(c.r, c.g, c.b, c.a * Mathf.Clamp01(r - d + 0.5f));
+                    pixels[y * n + x] = new Color(c.r, c.g, c.b, c.a * Mathf.Clamp01(r - d + 0.5f));
                 }
-            t.SetPixels(px);
+            t.SetPixels(pixels);
             t.Apply();
             return t;
         }
