@@ -801,7 +801,7 @@ namespace ExtraShelves
                 bool locked = !Themes.IsOpen(ThemeOrder[i]);
                 // Each chip is at least 58 units wide, or its text width plus 20 of padding, plus
                 // 16 for the padlock on a locked theme. Each chip is followed by a 6 unit gap.
-                widths[i] = Mathf.Max(HeaderHeight, _btnText.CalcSize(new GUIContent(Themes.Title(ThemeOrder[i]))).x + 20f + (locked ? 16f : 0f));
+                widths[i] = Mathf.Max(58f, _btnText.CalcSize(new GUIContent(Themes.Title(ThemeOrder[i]))).x + 20f + (locked ? 16f : 0f));
                 total += widths[i] + 6f;
             }
             // Chips move to their own 40 px line below the text when they need more than 62 % of
@@ -892,7 +892,7 @@ namespace ExtraShelves
                     GUILayout.BeginHorizontal();
                     GUILayout.FlexibleSpace();
                     bool was = GUI.enabled;
-                    var br = GUILayoutUtility.GetRect(PreviewH, 32f, GUILayout.Width(PreviewH), GUILayout.Height(32f));
+                    var br = GUILayoutUtility.GetRect(170f, 32f, GUILayout.Width(170f), GUILayout.Height(32f));
                     GUI.enabled = lockText == null;
                     bool go = ButtonAt(br, "Use this theme", _accent);
                     GUI.enabled = was;
@@ -978,7 +978,7 @@ namespace ExtraShelves
             {
                 Switch(P.WindowLocked, "Lock window size", "On: the panel keeps its size (it can still be moved by its top bar). Off: a corner at the bottom right lets you drag the panel to the size you want.");
                 GUILayout.Space(2f);
-                if (Button("Default window", _accent, NavWidth))
+                if (Button("Default window", _accent, 200f))
                 {
                     _rect = new Rect(70f, 70f, 980f, 680f);
                     P.PanelW.Value = _rect.width; P.PanelH.Value = _rect.height;
@@ -989,7 +989,7 @@ namespace ExtraShelves
             {
                 Switch(P.CardsLocked, "Lock card order", "On: the cards stay where they are (a click on a title still folds the card). Off: hold a card's title and drag it up or down to put it where you want it (per page).");
                 Hint("Click a card's title to fold or open it. 'Reset card order' puts every page back as it was.");
-                if (Button("Reset card order", _accent, NavWidth)) { ResetCards(); Toast("Cards are back in the standard order."); }
+                if (Button("Reset card order", _accent, 200f)) { ResetCards(); Toast("Cards are back in the standard order."); }
             });
             Card("Everything back to default", () =>
             {
@@ -1023,7 +1023,7 @@ namespace ExtraShelves
             foreach (var e in entries) if (e != null && !Equals(e.BoxedValue, e.DefaultValue)) { changed = true; break; }
             bool was = GUI.enabled;
             GUI.enabled = changed;
-            if (Button("Reset this page", _alt, PreviewH) && changed)
+            if (Button("Reset this page", _alt, 170f) && changed)
             {
                 int n = 0;
                 foreach (var e in entries) if (e != null && !Equals(e.BoxedValue, e.DefaultValue)) { Set(e, e.DefaultValue); n++; }
