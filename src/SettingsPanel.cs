@@ -480,7 +480,7 @@ namespace ExtraShelves
 
             // --- header
             GUI.Label(new Rect(22f, 10f, 360f, 34f), "EXTRA SHOP SHELVES", _title);
-            GUI.Label(new Rect(300f, 22f, 120f, 20f), "v1.0.0", _small);
+            GUI.Label(new Rect(300f, 22f, 120f, 20f), "v" + ExtraShelvesPlugin.Version, _small);
             string hint = P.PanelKey.Value == KeyCode.None ? "" : P.PanelKey.Value + " = close";
             GUI.Label(new Rect(_rect.width - 128f, 21f, 80f, 20f), hint, _smallRight);
             // After the toggle, the rest of the window is skipped for this event.
@@ -661,7 +661,7 @@ namespace ExtraShelves
                 var method = AccessTools.Method(typeof(SemiFunc), "UIMouseHover");
                 // If the game has no such method, nothing is patched.
                 if (method != null)
-                    new Harmony("Sytelin.ExtraShopShelves.panel").Patch(method,
+                    new Harmony(ExtraShelvesPlugin.Guid + ".panel").Patch(method,
                         prefix: new HarmonyMethod(typeof(SettingsPanel), nameof(UIMouseHoverPrefix)));
             }
             catch (Exception e)
@@ -1005,8 +1005,8 @@ namespace ExtraShelves
             });
             Card("About", () =>
             {
-                Hint("EXTRA SHOP SHELVES  v1.0.0");
-                Hint("Saved in BepInEx/config/Sytelin.ExtraShopShelves.cfg");
+                Hint("EXTRA SHOP SHELVES  v" + ExtraShelvesPlugin.Version);
+                Hint("Saved in BepInEx/config/" + ExtraShelvesPlugin.Guid + ".cfg");
                 Hint("The same settings are in the game's Mods menu (REPOConfig).");
             });
         }
