@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UI = UnityEngine.InputSystem;
+using UnityEngine.InputSystem;
 
 namespace ExtraShelves
 {
@@ -11,7 +11,7 @@ namespace ExtraShelves
     /// </summary>
     internal static class InputCompat
     {
-        private static readonly Dictionary<KeyCode, UI.Key> Map = new Dictionary<KeyCode, UI.Key>();
+        private static readonly Dictionary<KeyCode, Key> Map = new Dictionary<KeyCode, Key>();
         private static bool _legacyBroken;
 
         internal static bool Pressed(KeyCode code)
@@ -21,12 +21,12 @@ namespace ExtraShelves
                 return false;
             }
 
-            UI.Keyboard keyboard = UI.Keyboard.current;
+            Keyboard keyboard = Keyboard.current;
             if (keyboard != null)
             {
-                UI.Key key = KeyOf(code);
+                Key key = KeyOf(code);
                 // A KeyCode with no matching Input System key never counts as pressed.
-                return key != UI.Key.None && keyboard[key].wasPressedThisFrame;
+                return key != Key.None && keyboard[key].wasPressedThisFrame;
             }
 
             // Once legacy input has thrown, it is never tried again.
@@ -50,9 +50,9 @@ namespace ExtraShelves
         /// Turns a KeyCode into the Input System key of the same name. Results are cached, failures
         /// (None) too, so each code is parsed only once.
         /// </summary>
-        private static UI.Key KeyOf(KeyCode code)
+        private static Key KeyOf(KeyCode code)
         {
-            UI.Key cached;
+            Key cached;
             if (Map.TryGetValue(code, out cached))
             {
                 return cached;
@@ -99,11 +99,11 @@ namespace ExtraShelves
                     break;
             }
 
-            UI.Key key;
+            Key key;
             // The parse is case-sensitive. Any name not found gives Key.None.
             if (!Enum.TryParse(name, out key))
             {
-                key = UI.Key.None;
+                key = Key.None;
             }
 
             Map[code] = key;
