@@ -1057,7 +1057,7 @@ namespace ExtraShelves
             // Preview scale in pixels per shelf unit: 170 / 3.92 ≈ 43.4, so the 6.879 unit wide
             // shelf is about 298 px.
             float scale = PreviewH / 3.92f;
-            float w = 6.879f * scale;
+            float w = ShelfModel.Width * scale;
             // Space is reserved in every event so the layout stays the same; drawing happens only
             // on Repaint.
             var r = GUILayoutUtility.GetRect(10f, PreviewH + 16f, GUILayout.ExpandWidth(true));
@@ -1066,7 +1066,7 @@ namespace ExtraShelves
             float x0 = r.x + (r.width - w) * 0.5f;
             float floor = r.y + PreviewH + 8f;
             RFill(new Rect(r.x, r.y, r.width, PreviewH + 16f), Color.Lerp(_row, Color.black, 0.35f), 12);
-            float br = 3.4395f;
+            float br = ShelfModel.Width / 2f;
             // Maps a box in shelf units to the screen: z runs right to left (z = br is the left
             // edge) and y runs up from the floor line. Example: R(-br, br, 0, 3.903) starts at x0
             // and is 2 × 3.4395 = 6.879 units ≈ 298 px wide and about 169 px high.
@@ -1076,12 +1076,12 @@ namespace ExtraShelves
                 float right = x0 + (br - Mathf.Min(z0, z1)) * scale;
                 return new Rect(left, floor - y1 * scale, right - left, (y1 - y0) * scale);
             };
-            Fill(R(-br, br, 0f, 3.903f), pal.Back);
+            Fill(R(-br, br, 0f, ShelfModel.Height), pal.Back);
             Fill(R(-br, br, 0f, 0.4286f), pal.Frame);
-            Fill(R(-br, br, 3.05f, 3.903f), pal.Header);
-            Fill(R(-br, br, 3.84f, 3.903f), pal.Frame);
-            Fill(R(br - 0.06f, br, 0f, 3.903f), pal.Frame);
-            Fill(R(-br, -br + 0.06f, 0f, 3.903f), pal.Frame);
+            Fill(R(-br, br, 3.05f, ShelfModel.Height), pal.Header);
+            Fill(R(-br, br, 3.84f, ShelfModel.Height), pal.Frame);
+            Fill(R(br - 0.06f, br, 0f, ShelfModel.Height), pal.Frame);
+            Fill(R(-br, -br + 0.06f, 0f, ShelfModel.Height), pal.Frame);
             var divs = ShelfModel.Dividers;
             foreach (var dz in divs) Fill(R(dz - 0.025f, dz + 0.025f, 0.4286f, 3.05f), pal.Frame);
             var centres = new[] { 2.644f, 1.322f, 0f, -1.322f, -2.644f };
